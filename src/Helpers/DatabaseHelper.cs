@@ -42,7 +42,7 @@ namespace JaldaRo.Helpers
             cmd.ExecuteNonQuery();
         }
 
-        public static DataTable ExecuteQuery(string query, SqlParameter[]? prms = null)
+        public static DataTable ExecuteQuery(string query, params SqlParameter[]? prms)
         {
             var dt = new DataTable();
             using var conn = GetConnection();
@@ -53,7 +53,7 @@ namespace JaldaRo.Helpers
             return dt;
         }
 
-        public static int ExecuteNonQuery(string query, SqlParameter[]? prms = null)
+        public static int ExecuteNonQuery(string query, params SqlParameter[]? prms)
         {
             using var conn = GetConnection();
             using var cmd  = new SqlCommand(query, conn);
@@ -62,7 +62,7 @@ namespace JaldaRo.Helpers
             return cmd.ExecuteNonQuery();
         }
 
-        public static object? ExecuteScalar(string query, SqlParameter[]? prms = null)
+        public static object? ExecuteScalar(string query, params SqlParameter[]? prms)
         {
             using var conn = GetConnection();
             using var cmd  = new SqlCommand(query, conn);

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Data.SqlClient;
-using JaldaRo.Data;
 using JaldaRo.Helpers;
 using JaldaRo.Services;
 
