@@ -142,9 +142,9 @@ ORDER BY CASE WHEN LTRIM(RTRIM(ProductName))=@exact THEN 0 WHEN ProductName LIKE
 INSERT INTO Orders
 (OrderNumber,OrderType,TableId,CustomerName,CustomerPhone,DeliveryAddress,
  SubTotal,DiscountType,DiscountValue,DiscountAmount,GSTPercent,GSTAmount,
- TotalAmount,OrderStatus,UserId,Notes,RiderId)
+ TotalAmount,OrderStatus,UserId,Notes,RiderId,BillNumber)
 VALUES
-(@on,@ot,@tid,@cn,@cp,@da,@st,@dt,@dv,@da2,@gp,@ga,@ta,@os,@uid,@notes,@rid);
+(@on,@ot,@tid,@cn,@cp,@da,@st,@dt,@dv,@da2,@gp,@ga,@ta,@os,@uid,@notes,@rid,@bn);
 SELECT CAST(SCOPE_IDENTITY() AS INT);", con, tran);
 
                 cmd.Parameters.AddWithValue("@on", order.OrderNumber ?? GenerateOrderNumber());
@@ -164,6 +164,7 @@ SELECT CAST(SCOPE_IDENTITY() AS INT);", con, tran);
                 cmd.Parameters.AddWithValue("@uid", AuthService.CurrentUser.UserId);
                 cmd.Parameters.AddWithValue("@notes", string.IsNullOrWhiteSpace(order.Notes) ? DBNull.Value : order.Notes);
                 cmd.Parameters.AddWithValue("@rid", order.RiderId.HasValue ? (object)order.RiderId.Value : DBNull.Value);
+                cmd.Parameters.AddWithValue("@bn", order.BillNumber);
 
                 // Product lookups run on the same connection and transaction, so an unknown
                 // product aborts the whole order, header included.
