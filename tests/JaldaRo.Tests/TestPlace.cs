@@ -16,7 +16,8 @@ public abstract class TestPlace : IDisposable
     protected TestPlace()
     {
         Environment.SetEnvironmentVariable("SQLCLIENT_STUB_DIR", Path.Combine(Root, "sql"));
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "appdata"));
+        // ApplicationData on Linux; GetFolderPath gives it only once the folder exists.
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "appdata")).FullName);
         AuthService.Logout();
     }
 
