@@ -61,8 +61,12 @@ namespace JaldaRo
 
                     // In trial mode this dialog is skipped; when the trial has ended, startup
                     // continues only if activation succeeds in the dialog.
+                    // The dialog is the only window, so closing it would end the app before the
+                    // login window opens; startup decides that here instead.
+                    ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     var licWin = new LicenseWindow();
                     licWin.ShowDialog();
+                    ShutdownMode = ShutdownMode.OnLastWindowClose;
                     if (!licWin.Activated) { Shutdown(); return; }
                 }
             }
