@@ -63,17 +63,14 @@ namespace JaldaRo.Views
                         StringComparison.OrdinalIgnoreCase))
                     .ToList();
 
-                // Running orders (not completed)
+                // Running orders (cancelled ones no longer block the close)
                 var runningOrders = allOrders
-                    .Where(o => !string.Equals(o.OrderStatus,
-                        "Completed",
-                        StringComparison.OrdinalIgnoreCase))
+                    .Where(OrderStatusMapper.IsActiveOrder)
                     .ToList();
 
                 // Summary from COMPLETED only
                 _totalOrders = completedOrders.Count;
-                // Any status other than "Completed" counts as running, compared
-                // case-insensitively.
+                // Running or empty statuses count as running, compared case-insensitively.
                 _runningCount = runningOrders.Count;
                 _totalSales = completedOrders.Sum(o => o.TotalAmount);
                 _gstCollected = completedOrders.Sum(o => o.GSTAmount);
