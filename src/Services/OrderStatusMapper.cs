@@ -10,13 +10,15 @@ namespace JaldaRo.Services
     public static class OrderStatusMapper
     {
         public static string ToDisplay(string? status, string? orderType, string receiptPromptMode)
-            => string.IsNullOrWhiteSpace(status) ? "Running" : status;
+            => Status(status);
 
         public static bool IsActiveOrder(Order order)
-            => string.Equals(ToDisplay(order.OrderStatus, order.OrderType, ReceiptPromptMode.Get()), "Running", StringComparison.OrdinalIgnoreCase);
+            => string.Equals(Status(order.OrderStatus), "Running", StringComparison.OrdinalIgnoreCase);
 
         public static bool IsAcceptedCompleted(Order order)
             => string.Equals(order.OrderStatus, "Completed", StringComparison.OrdinalIgnoreCase);
+
+        private static string Status(string? status) => string.IsNullOrWhiteSpace(status) ? "Running" : status;
     }
 
     /// <summary>

@@ -63,7 +63,7 @@ namespace JaldaRo.Views
                         StringComparison.OrdinalIgnoreCase))
                     .ToList();
 
-                // Running orders (cancelled ones no longer block the close)
+                // Running orders (an empty status counts as Running; cancelled orders do not)
                 var runningOrders = allOrders
                     .Where(OrderStatusMapper.IsActiveOrder)
                     .ToList();
