@@ -6,7 +6,7 @@ namespace Microsoft.Data.SqlClient;
 
 public sealed class SqlConnection : IDisposable
 {
-    public const string FolderVariable = "SQLCLIENT_STUB_DIR";
+    private const string FolderVariable = "SQLCLIENT_STUB_DIR";
 
     private readonly string _database;
 
@@ -30,7 +30,7 @@ public sealed class SqlConnection : IDisposable
 
     internal static string FileOf(string database) => Path.Combine(Folder, database + ".db");
 
-    internal bool IsMaster => _database.Equals("master", StringComparison.OrdinalIgnoreCase);
+    private bool IsMaster => _database.Equals("master", StringComparison.OrdinalIgnoreCase);
 
     public void Open()
     {
