@@ -127,7 +127,7 @@ namespace JaldaRo.Views
             if (_runningCount > 0)
             {
                 // The close stops here. Nothing is saved or printed while any order for the loaded
-                // date is not completed.
+                // date is still running.
                 MessageBox.Show(
                     $"Cannot close day — {_runningCount} running order(s) are still open.\n\n" +
                     $"Please complete or cancel all running orders first.",
