@@ -173,23 +173,19 @@ internal sealed class ResultSet
     public static ResultSet Load(SqliteDataReader reader)
     {
         var set = new ResultSet();
-        var declared = new Type?[reader.FieldCount];
         var raw = new List<object[]>();
         while (reader.Read())
         {
             var row = new object[reader.FieldCount];
-            for (int i = 0; i < row.Length; i++)
-            {
-                row[i] = reader.GetValue(i);
-                declared[i] ??= TypeOfDeclared(reader.GetDataTypeName(i));
-            }
+            reader.GetValues(row);
             raw.Add(row);
         }
         for (int i = 0; i < reader.FieldCount; i++)
         {
-            if (declared[i] == null && raw.Count == 0)
-                try { declared[i] = TypeOfDeclared(reader.GetDataTypeName(i)); } catch { /* an expression with no row has no type */ }
-            set.Columns.Add((reader.GetName(i), declared[i] ?? TypeOfValues(raw.Select(r => r[i]))));
+            // A declared type is the column's own; an expression's is read from its values.
+            Type? declared = null;
+            try { declared = TypeOfDeclared(reader.GetDataTypeName(i)); } catch { /* an expression with no current row has no type */ }
+            set.Columns.Add((reader.GetName(i), declared ?? TypeOfValues(raw.Select(r => r[i]))));
         }
         foreach (var row in raw)
             set.Rows.Add(row.Select((v, i) => Convert(v, set.Columns[i].Type)).ToArray());
