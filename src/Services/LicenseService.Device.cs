@@ -6,20 +6,17 @@ namespace JaldaRo.Services
     {
         // ── HARDWARE IDS (WMI) ────────────────────────────────────
         // Both throw where WMI is missing; GetDeviceId then falls back to its machine/user hash.
-        static string GetCpuId()
-        {
-            using var searcher = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
-            foreach (var mo in searcher.Get())
-                return mo["ProcessorId"]?.ToString()?.Trim() ?? "NOCPU";
-            return "NOCPU";
-        }
+        static string GetCpuId() => FirstWmiValue("Win32_Processor", "ProcessorId", "NOCPU");
 
-        static string GetDiskSerial()
+        static string GetDiskSerial() => FirstWmiValue("Win32_DiskDrive", "SerialNumber", "NODISK");
+
+        /// <summary>The property of the first WMI object of the class, trimmed; fallback when there is none.</summary>
+        static string FirstWmiValue(string wmiClass, string property, string fallback)
         {
-            using var searcher = new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_DiskDrive");
+            using var searcher = new ManagementObjectSearcher($"SELECT {property} FROM {wmiClass}");
             foreach (var mo in searcher.Get())
-                return mo["SerialNumber"]?.ToString()?.Trim() ?? "NODISK";
-            return "NODISK";
+                return mo[property]?.ToString()?.Trim() ?? fallback;
+            return fallback;
         }
     }
 }
