@@ -18,9 +18,9 @@ namespace JaldaRo.Helpers
                                                string user = "", string pass = "")
         {
             if (windowsAuth)
-                _connStr = $"Server={server};Database={db};Trusted_Connection=True;";
+                _connStr = $"Server={server};Database={db};Trusted_Connection=True;TrustServerCertificate=True;";
             else
-                _connStr = $"Server={server};Database={db};User Id={user};Password={pass};";
+                _connStr = $"Server={server};Database={db};User Id={user};Password={pass};TrustServerCertificate=True;";
         }
 
         public static SqlConnection GetConnection() => new SqlConnection(_connStr);

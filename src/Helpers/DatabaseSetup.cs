@@ -551,13 +551,15 @@ END");
     /// <summary>
     /// Inserts only when no user named 'admin' exists. Renaming or deleting that account causes it
     /// to be recreated on the next start, while an existing admin's password is never overwritten.
+    /// The default password admin123 is stored under a fresh salt each time it is seeded.
     /// </summary>
     private static void SeedDefaultUser()
     {
         DatabaseHelper.ExecuteNonQuery(@"
 IF NOT EXISTS (SELECT 1 FROM Users WHERE Username='admin')
     INSERT INTO Users (Username, PasswordHash, Role, IsActive)
-    VALUES ('admin', '240BE518FABD2724DDB6F04EEB1DA5967448D7E831C08C8FA822809F74C720A9', 'Admin', 1)");
+    VALUES ('admin', @h, 'Admin', 1)",
+            new SqlParameter("@h", JaldaRo.Services.AuthService.HashPassword("admin123")));
     }
 
     /// <summary>

@@ -86,8 +86,6 @@ WHERE KitchenStockId = @id",
         public static bool DeductStock(int kitchenStockId, decimal grams,
                                        out decimal available)
         {
-            // The read and the subtract are separate statements, so two concurrent deductions can
-            // both pass this check.
             var item = GetStockById(kitchenStockId);
             if (item == null) { available = 0; return false; }
             available = item.QuantityGrams;
@@ -95,13 +93,14 @@ WHERE KitchenStockId = @id",
             // caller can act on it.
             if (item.QuantityGrams < grams) return false;
 
-            DatabaseHelper.ExecuteNonQuery(@"
+            // The subtract checks the stock again, so of two concurrent deductions only those the
+            // stock still covers are written.
+            return DatabaseHelper.ExecuteNonQuery(@"
 UPDATE KitchenStock
 SET QuantityGrams = QuantityGrams - @g, LastUpdated = GETDATE()
-WHERE KitchenStockId = @id",
+WHERE KitchenStockId = @id AND QuantityGrams >= @g",
                 new SqlParameter("@g",  grams),
-                new SqlParameter("@id", kitchenStockId));
-            return true;
+                new SqlParameter("@id", kitchenStockId)) > 0;
         }
 
         // ── Transfer from Inventory to Kitchen ────────────────

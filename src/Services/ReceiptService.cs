@@ -121,7 +121,7 @@ namespace JaldaRo.Services
             string printerName = DatabaseHelper.ExecuteScalar(
                 "SELECT SettingValue FROM Settings WHERE SettingKey='ThermalPrinterName'")
                 ?.ToString();
-            var doc = new PrintDocument();
+            using var doc = new PrintDocument();
             // Width 315 in hundredths of an inch is about 80 mm; the 1100 length leaves room for
             // long orders on one page.
             doc.DefaultPageSettings.PaperSize =
@@ -156,17 +156,17 @@ namespace JaldaRo.Services
             float w     = e.PageBounds.Width - (x * 2);
             float y     = 10f;
 
-            var fontBus    = new Font("Arial", 13, FontStyle.Bold);
-            var fontSub    = new Font("Arial",  9, FontStyle.Regular);
-            var fontReg    = new Font("Arial",  8, FontStyle.Regular);
-            var fontBold   = new Font("Arial",  8, FontStyle.Bold);
-            var fontTotal  = new Font("Arial", 10, FontStyle.Bold);
+            using var fontBus    = new Font("Arial", 13, FontStyle.Bold);
+            using var fontSub    = new Font("Arial",  9, FontStyle.Regular);
+            using var fontReg    = new Font("Arial",  8, FontStyle.Regular);
+            using var fontBold   = new Font("Arial",  8, FontStyle.Bold);
+            using var fontTotal  = new Font("Arial", 10, FontStyle.Bold);
             var brush      = Brushes.Black;
 
-            var center     = new StringFormat { Alignment = StringAlignment.Center };
-            var rightAlign = new StringFormat { Alignment = StringAlignment.Far   };
-            var penThin    = new Pen(Color.Black, 0.5f);
-            var penThick   = new Pen(Color.Black, 1.2f);
+            using var center     = new StringFormat { Alignment = StringAlignment.Center };
+            using var rightAlign = new StringFormat { Alignment = StringAlignment.Far   };
+            using var penThin    = new Pen(Color.Black, 0.5f);
+            using var penThick   = new Pen(Color.Black, 1.2f);
 
             // ── Shop header (centered) ────────────────────────────────────────
             string shopName = DatabaseHelper.ExecuteScalar(
@@ -223,7 +223,7 @@ namespace JaldaRo.Services
                 // Address can be long — wrap it
                 g.DrawString("Address", fontReg, brush, x, y);
                 g.DrawString(":", fontReg, brush, colX, y);
-                var af = new StringFormat();
+                using var af = new StringFormat();
                 // The address box is two lines tall; longer text is clipped rather than pushing
                 // later rows down.
                 RectangleF ar = new RectangleF(valX, y, valW, 26);

@@ -137,6 +137,8 @@ VALUES (@rid, @ksId, @name, @qty)",
         // ── Replace all items in a recipe ─────────────────────────────────────
         public static void ReplaceItems(int recipeId, List<RecipeItem> items)
         {
+            // The delete and the inserts commit together, so a failed insert keeps the old items.
+            using var scope = new System.Transactions.TransactionScope();
             DatabaseHelper.ExecuteNonQuery(
                 "DELETE FROM RecipeItems WHERE RecipeId=@id",
                 new[] { new SqlParameter("@id", recipeId) });
@@ -145,6 +147,7 @@ VALUES (@rid, @ksId, @name, @qty)",
                 item.RecipeId = recipeId;
                 AddItem(item);
             }
+            scope.Complete();
         }
 
         public static bool Exists(int productId, string size = "")

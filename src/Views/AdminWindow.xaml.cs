@@ -445,10 +445,7 @@ namespace JaldaRo.Views
             var roleItem = CmbNewRole.SelectedItem as ComboBoxItem;
             string role = roleItem?.Content?.ToString() ?? "Manager";
 
-            using var sha = System.Security.Cryptography.SHA256.Create();
-            string hash = System.BitConverter.ToString(
-                sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(TxtNewPass.Password))
-            ).Replace("-", "").ToUpper();
+            string hash = AuthService.HashPassword(TxtNewPass.Password);
 
             DatabaseHelper.ExecuteNonQuery(
                 "INSERT INTO Users (Username,PasswordHash,Role) VALUES (@u,@p,@r)",
@@ -492,9 +489,7 @@ namespace JaldaRo.Views
 
             try
             {
-                string hash = System.BitConverter.ToString(
-                    System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(password))
-                ).Replace("-", "").ToUpper();
+                string hash = AuthService.HashPassword(password);
 
                 int rows = DatabaseHelper.ExecuteNonQuery(
                     "UPDATE Users SET PasswordHash=@h WHERE UserId=@id",

@@ -1,5 +1,8 @@
 using JaldaRo.Helpers;
 using JaldaRo.Services;
+using Microsoft.Data.SqlClient;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace JaldaRo.Tests;
 
@@ -37,5 +40,22 @@ public class AuthTests : TestPlace
         AuthService.Logout();
         Assert.Null(AuthService.CurrentUser);
         Assert.False(PermissionService.Has("can_print_bill"));
+    }
+
+    [Fact]
+    public void PasswordsAreStoredSaltedAndAnUnsaltedHashLogsInOnceThenIsReplaced()
+    {
+        StartUp();
+        var seeded = (string)DatabaseHelper.ExecuteScalar("SELECT PasswordHash FROM Users WHERE Username='admin'")!;
+        Assert.StartsWith("PBKDF2$", seeded);
+        Assert.NotEqual(AuthService.HashPassword("admin123"), AuthService.HashPassword("admin123"));
+
+        var unsalted = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("pass1234")));
+        DatabaseHelper.ExecuteNonQuery("INSERT INTO Users (Username, PasswordHash, Role) VALUES ('ali', @h, 'Cashier')",
+            new SqlParameter("@h", unsalted));
+        Assert.False(AuthService.Login("ali", "wrong"));
+        Assert.True(AuthService.Login("ali", "pass1234"));
+        Assert.StartsWith("PBKDF2$", (string)DatabaseHelper.ExecuteScalar("SELECT PasswordHash FROM Users WHERE Username='ali'")!);
+        Assert.True(AuthService.Login("ali", "pass1234"));
     }
 }
