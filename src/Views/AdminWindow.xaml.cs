@@ -109,6 +109,7 @@ namespace JaldaRo.Views
                         ("L",  TxtPriceL.Text),
                         ("XL", TxtPriceXL.Text)
                     };
+                    int added = 0;
                     foreach (var (sz, priceTxt) in sizeEntries)
                     {
                         if (!string.IsNullOrWhiteSpace(priceTxt) && decimal.TryParse(priceTxt, out decimal sp))
@@ -123,8 +124,10 @@ namespace JaldaRo.Views
                             new SqlParameter("@st",    stock),
                             new SqlParameter("@desc",  TxtAddDesc.Text),
                             new SqlParameter("@alert", stockAlert));
+                            added++;
                         }
                     }
+                    if (added == 0) { MessageBox.Show("Please enter a valid price for at least one size!"); return; }
                 }
                 else
                 {
@@ -227,8 +230,8 @@ namespace JaldaRo.Views
                 MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
             try
             {
-                DatabaseHelper.ExecuteNonQuery("DELETE FROM Products WHERE ProductName=@name",
-                    new SqlParameter("@name", row.ProductName));
+                DatabaseHelper.ExecuteNonQuery("DELETE FROM Products WHERE ProductName=@name AND CategoryId IN (SELECT CategoryId FROM Categories WHERE CategoryName=@cat)",
+                    new SqlParameter("@name", row.ProductName), new SqlParameter("@cat", row.CategoryName));
                 MessageBox.Show("Product deleted!");
                 LoadProducts();
                 LoadCategoriesForAdd();
@@ -243,8 +246,8 @@ namespace JaldaRo.Views
             try
             {
                 DatabaseHelper.ExecuteNonQuery(
-                    "UPDATE Products SET IsActive=CASE WHEN IsActive=1 THEN 0 ELSE 1 END WHERE ProductName=@name",
-                    new SqlParameter("@name", row.ProductName));
+                    "UPDATE Products SET IsActive=CASE WHEN IsActive=1 THEN 0 ELSE 1 END WHERE ProductName=@name AND CategoryId IN (SELECT CategoryId FROM Categories WHERE CategoryName=@cat)",
+                    new SqlParameter("@name", row.ProductName), new SqlParameter("@cat", row.CategoryName));
                 LoadProducts();
             }
             catch (System.Exception ex) { MessageBox.Show("Error: " + ex.Message); }
@@ -297,6 +300,8 @@ namespace JaldaRo.Views
             {
                 TxtSelectedCatName.Text = $"{row["CategoryName"]} (Parent: {row["ParentName"]})";
                 string parentName = row["ParentName"].ToString()!;
+                // A main category matches no parent name, so it keeps the "None" entry.
+                CmbChangeParent.SelectedIndex = 0;
                 foreach (ComboBoxItem item in CmbChangeParent.Items)
                     if (item.Content?.ToString() == parentName)
                     { CmbChangeParent.SelectedItem = item; break; }
@@ -358,7 +363,8 @@ namespace JaldaRo.Views
                 "Confirm", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
             try
             {
-                DatabaseHelper.ExecuteNonQuery("DELETE FROM Products  WHERE CategoryId=@id", new SqlParameter("@id", catId));
+                DatabaseHelper.ExecuteNonQuery("DELETE FROM Products  WHERE CategoryId=@id OR CategoryId IN (SELECT CategoryId FROM Categories WHERE ParentCategoryId=@id)", new SqlParameter("@id", catId));
+                DatabaseHelper.ExecuteNonQuery("DELETE FROM Categories WHERE ParentCategoryId=@id", new SqlParameter("@id", catId));
                 DatabaseHelper.ExecuteNonQuery("DELETE FROM Categories WHERE CategoryId=@id", new SqlParameter("@id", catId));
                 MessageBox.Show("Category deleted! ✅");
                 LoadCategoriesGrid(); LoadCategoriesForAdd(); LoadProducts();

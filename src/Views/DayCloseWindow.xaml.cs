@@ -107,6 +107,8 @@ namespace JaldaRo.Views
             }
             catch (Exception ex)
             {
+                // The date failed to load, so no earlier date's figures may be closed under it.
+                _totalOrders = _runningCount = 0;
                 MessageBox.Show("Error loading data: " + ex.Message,
                     "Day Close", MessageBoxButton.OK, MessageBoxImage.Error);
             }
@@ -202,7 +204,7 @@ VALUES
             var printerName = DatabaseHelper.ExecuteScalar(
                 "SELECT SettingValue FROM Settings WHERE SettingKey='ThermalPrinterName'")?.ToString();
 
-            var pd = new PrintDocument();
+            using var pd = new PrintDocument();
             // PaperSize units are hundredths of an inch, so this is 3 inches wide by 11 inches
             // long.
             pd.DefaultPageSettings.PaperSize = new PaperSize("Receipt", 300, 1100);
@@ -231,11 +233,11 @@ VALUES
                 // W is the usable print width, giving a 10-unit margin on each side of the
                 // 300-wide paper.
                 float y = 10, x = 10, W = 270;
-                var fHead = new System.Drawing.Font("Arial", 12, System.Drawing.FontStyle.Bold);
-                var fBold = new System.Drawing.Font("Arial", 8, System.Drawing.FontStyle.Bold);
-                var fReg = new System.Drawing.Font("Arial", 8);
+                using var fHead = new System.Drawing.Font("Arial", 12, System.Drawing.FontStyle.Bold);
+                using var fBold = new System.Drawing.Font("Arial", 8, System.Drawing.FontStyle.Bold);
+                using var fReg = new System.Drawing.Font("Arial", 8);
                 var br = System.Drawing.Brushes.Black;
-                var center = new System.Drawing.StringFormat { Alignment = System.Drawing.StringAlignment.Center };
+                using var center = new System.Drawing.StringFormat { Alignment = System.Drawing.StringAlignment.Center };
 
                 // This draws a fixed 42-dash separator, then moves down by the step, which
                 // defaults to 10.

@@ -134,7 +134,7 @@ namespace JaldaRo.Views
                     CbStockMinUnit.SelectedIndex = 1; // g
                 }
 
-                TxtStockCost.Text = s.CostPerKg.ToString("N0");
+                TxtStockCost.Text = s.CostPerKg.ToString("N2");
             }
         }
 
@@ -198,7 +198,10 @@ namespace JaldaRo.Views
             var recipes = RecipeService.GetAll();
             foreach (var r in recipes)
                 r.Items = RecipeService.GetItems(r.RecipeId);
+            // A new list drops the grid's selection, so the selected recipe is picked again.
+            int selectedId = _selectedRecipeId;
             DgRecipes.ItemsSource = recipes;
+            DgRecipes.SelectedItem = recipes.FirstOrDefault(x => x.RecipeId == selectedId);
         }
 
         private void DgRecipes_SelectionChanged(object sender, SelectionChangedEventArgs e)

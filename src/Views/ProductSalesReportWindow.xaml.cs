@@ -154,11 +154,19 @@ namespace JaldaRo.Views
                 });
 
                 totalUnits += units;
-                // The orders total adds up each row's count. An order holding two different
-                // products counts once in each row.
-                totalOrders += orders;
                 totalRevenue += revenue;
             }
+
+            // The orders total counts each order once, however many product rows it appears in.
+            totalOrders = Convert.ToInt32(DatabaseHelper.ExecuteScalar(@"
+                SELECT COUNT(DISTINCT oi.OrderId)
+                FROM OrderItems oi
+                JOIN Orders o ON oi.OrderId = o.OrderId
+                WHERE o.OrderStatus = 'Completed'
+                  AND o.CreatedAt >= @from
+                  AND o.CreatedAt <  @to",
+                new SqlParameter("@from", from),
+                new SqlParameter("@to",   to)));
 
             DgSales.ItemsSource = rows;
             TxtTotalProducts.Text = rows.Count.ToString();

@@ -74,32 +74,23 @@ WHERE CAST(CreatedAt AS DATE) >= @from AND CAST(CreatedAt AS DATE) <= @to",
 
                 // Expenses
                 decimal totalExpenses = 0;
-                // An exception here is swallowed, so expenses count as zero and the net profit
-                // still renders, overstated by whatever the query missed.
-                try
-                {
-                    totalExpenses = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
+                // A failed query goes to the error message below, so no net profit is shown
+                // without its expenses.
+                totalExpenses = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
 SELECT ISNULL(SUM(Amount), 0) FROM Expenses
 WHERE CAST(ExpenseDate AS DATE) >= @from AND CAST(ExpenseDate AS DATE) <= @to",
-                        new Microsoft.Data.SqlClient.SqlParameter("@from", from),
-                        new Microsoft.Data.SqlClient.SqlParameter("@to", to)) ?? 0);
-                }
-                catch { }
+                    new Microsoft.Data.SqlClient.SqlParameter("@from", from),
+                    new Microsoft.Data.SqlClient.SqlParameter("@to", to)) ?? 0);
                 TxtTotalExpenses.Text = $"Rs. {totalExpenses:N0}";
 
                 // Salaries
                 decimal salaries = 0;
-                // Like expenses, a failed salary query counts as zero instead of aborting the
-                // report.
-                try
-                {
-                    salaries = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
+                // Like expenses, a failed salary query aborts the report with the error message.
+                salaries = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
 SELECT ISNULL(SUM(NetSalary), 0) FROM SalaryPayments
 WHERE CAST(PaidOn AS DATE) >= @from AND CAST(PaidOn AS DATE) <= @to",
-                        new Microsoft.Data.SqlClient.SqlParameter("@from", from),
-                        new Microsoft.Data.SqlClient.SqlParameter("@to", to)) ?? 0);
-                }
-                catch { }
+                    new Microsoft.Data.SqlClient.SqlParameter("@from", from),
+                    new Microsoft.Data.SqlClient.SqlParameter("@to", to)) ?? 0);
                 TxtSalaries.Text = $"Rs. {salaries:N0}";
 
                 // Net Profit = Sales - Expenses - Salaries - Discounts

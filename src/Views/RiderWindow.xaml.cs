@@ -50,11 +50,10 @@ namespace JaldaRo.Views
                 // With no date picked, each end falls back to today, so the first load reports
                 // only today's completed orders.
                 var from = (DpRiderFrom.SelectedDate ?? DateTime.Today).Date;
-                // The upper bound is the last second of the chosen day, so BETWEEN includes the
-                // whole day. For example, 5 Mar becomes 05-Mar 23:59:59. Times after that second
-                // and before midnight fall outside the range.
+                // The upper bound is the next midnight, excluded, so the whole chosen day is in
+                // range. For example, 5 Mar becomes 06-Mar 00:00:00.
                 var to = (DpRiderTo.SelectedDate ?? DateTime.Today)
-                    .Date.AddDays(1).AddSeconds(-1);
+                    .Date.AddDays(1);
 
                 // The date and status tests sit in the JOIN, not in a WHERE clause, so riders with
                 // no matching orders still show up with a count of 0, sales of 0 and a null last
@@ -67,7 +66,7 @@ SELECT r.RiderId, r.Name AS RiderName,
 FROM Riders r
 LEFT JOIN Orders o ON o.RiderId = r.RiderId
     AND o.OrderStatus = 'Completed'
-    AND o.CreatedAt BETWEEN @from AND @to
+    AND o.CreatedAt >= @from AND o.CreatedAt < @to
 GROUP BY r.RiderId, r.Name
 ORDER BY OrderCount DESC",
                     new SqlParameter("@from", from),

@@ -187,7 +187,8 @@ namespace JaldaRo.Views
             int staffId = int.Parse(parts[0]);
 
             if (!decimal.TryParse(TxtPayBasic.Text, out decimal basic)) basic = 0;
-            if (!int.TryParse(TxtWorkingDays.Text, out int workDays)) workDays = 0;
+            // Days are read as CalculateNet reads them, so a half day pays what the screen shows.
+            if (!decimal.TryParse(TxtWorkingDays.Text, out decimal workDays)) workDays = 0;
             if (!decimal.TryParse(TxtAdvance.Text, out decimal adv)) adv = 0;
             if (!decimal.TryParse(TxtFoodBill.Text, out decimal food)) food = 0;
 
@@ -219,7 +220,7 @@ namespace JaldaRo.Views
                     new SqlParameter("@mo", month),
                     new SqlParameter("@yr", year),
                     new SqlParameter("@bs", basic),
-                    new SqlParameter("@wd", workDays),
+                    new SqlParameter("@wd", (int)workDays),
                     new SqlParameter("@adv", adv),
                     new SqlParameter("@fb", food),
                     new SqlParameter("@net", net),
