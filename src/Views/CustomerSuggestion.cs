@@ -35,6 +35,8 @@ namespace JaldaRo.Views
         /// </summary>
         public MenuFlavor(string n, int pid, Dictionary<string,decimal> s)
         { Name = n; ProductId = pid; Sizes = s; }
+        /// <summary>Maps each size name to the ProductId of its own row.</summary>
+        public Dictionary<string, int> SizeIds { get; } = new();
     }
 
     // ── DiningTable helper ────────────────────────────────────

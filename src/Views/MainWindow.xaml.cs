@@ -25,6 +25,7 @@ namespace JaldaRo.Views
         private string _activeNav = "";  // currently selected nav tab
         private decimal _gstPercent = 0;
         private int? _editingOrderId = null;
+        private int _billNo = 0;  // bill number drawn by the new cart's first print, 0 if none
         private List<DiningTable> _tables = new List<DiningTable>();
         private string _selectedTable = "";
         private int _selectedRiderId = 0;
@@ -202,7 +203,8 @@ namespace JaldaRo.Views
 
                     int pid = (int)r["ProductId"];
                     // Rows with the same product name in one subcategory become one flavor with
-                    // several sizes. The flavor keeps the ProductId of the first row read.
+                    // several sizes. The flavor keeps the ProductId of the first row read, and
+                    // each size the ProductId of its own row.
                     var existing = _menu[parentSec][subCatName]
                         .FirstOrDefault(f => f.Name == pName);
                     // A repeated size for the same name overwrites the price, so the last row read
@@ -212,6 +214,7 @@ namespace JaldaRo.Views
                     else
                         _menu[parentSec][subCatName].Add(new MenuFlavor(pName, pid,
                             new Dictionary<string, decimal> { { pSize, pPrice } }));
+                    (existing ?? _menu[parentSec][subCatName].Last()).SizeIds[pSize] = pid;
                 }
             }
             catch (Exception ex)
@@ -596,7 +599,7 @@ namespace JaldaRo.Views
                     // display "Add" for N size, else the key itself
                     Content             = sKey == "-" ? "Add" : sKey,
                     Style               = (Style)Resources["SizeBtn"],
-                    Tag                 = $"{flavor.ProductId}|{flavor.Name}|{sKey}|{sPrice}",
+                    Tag                 = $"{flavor.SizeIds[sKey]}|{flavor.Name}|{sKey}|{sPrice}",
                     HorizontalAlignment = HorizontalAlignment.Stretch
                 };
                 sb.Click += BtnSize_Click;
@@ -617,8 +620,8 @@ namespace JaldaRo.Views
             var parts = btn.Tag?.ToString()?.Split('|');
             if (parts == null || parts.Length < 4) return;
 
-            // ProductId is the id stored on the flavor. For flavors merged from several rows,
-            // every size carries the first row's id.
+            // ProductId is the id of the row for the size picked, so each size keeps its own
+            // product.
             int     productId = int.Parse(parts[0]);
             string  name      = parts[1];
             string  size      = parts[2];
@@ -707,6 +710,7 @@ namespace JaldaRo.Views
         {
             _cart.Clear();
             _editingOrderId = null;
+            _billNo = 0;
             _selectedTable = "";
             _selectedRiderId = 0;
             _selectedRiderName = "";
@@ -763,13 +767,12 @@ WHERE CAST(CreatedAt AS DATE) = @today",
         {
             decimal sub = _cart.Sum(i => i.TotalPrice);
             decimal disc = 0;
-            // A fixed discount takes priority over a percent one and is capped at the subtotal,
-            // while a percent discount is not capped. Example: subtotal 1000 and 10% gives a
-            // discount of 100.
+            // A fixed discount takes priority over a percent one, and either is capped at the
+            // subtotal. Example: subtotal 1000 and 10% gives a discount of 100.
             if (decimal.TryParse(TxtDiscFixed.Text, out decimal fix) && fix > 0)
                 disc = Math.Min(fix, sub);
             else if (decimal.TryParse(TxtDiscPct.Text, out decimal pct) && pct > 0)
-                disc = Math.Round(sub * pct / 100, 2);
+                disc = Math.Min(Math.Round(sub * pct / 100, 2), sub);
             decimal afterDisc = sub - disc;
             // GST is charged on the amount after the discount. Continuing the example at 16%: 900
             // × 16 / 100 = 144, so the grand total is 1044. The labels round to whole rupees with
@@ -818,6 +821,8 @@ WHERE CAST(CreatedAt AS DATE) = @today",
             {
                 _selectedRiderId = 0;
                 _selectedRiderName = "";
+                // The dropdown goes back to its placeholder too, so it never shows a dropped rider.
+                if (CmbRider.Items.Count > 0) CmbRider.SelectedIndex = 0;
             }
         }
 
@@ -953,13 +958,13 @@ WHERE CAST(CreatedAt AS DATE) = @today",
             decimal.TryParse(TxtDiscPct.Text, out decimal pct);
             // This is the same formula as CalculateTotals. The two must stay in step so the saved
             // totals match what the screen showed.
-            decimal disc  = fix > 0 ? Math.Min(fix, sub) : pct > 0 ? Math.Round(sub * pct / 100, 2) : 0;
+            decimal disc  = fix > 0 ? Math.Min(fix, sub) : pct > 0 ? Math.Min(Math.Round(sub * pct / 100, 2), sub) : 0;
             decimal gst   = Math.Round((sub - disc) * _gstPercent / 100, 2);
             decimal grand = sub - disc + gst;
             int? tableId  = _tables.FirstOrDefault(t => t.TableNumber == _selectedTable)?.TableId;
-            // Only new orders draw a bill number. Edits pass 0 and an empty OrderNumber to
-            // UpdateOrder.
-            int billNo    = _editingOrderId != null ? 0 : OrderService.GetNextBillNumber();
+            // Only new orders draw a bill number, unless a print already drew one for this cart.
+            // Edits pass 0 and an empty OrderNumber to UpdateOrder.
+            int billNo    = _editingOrderId != null ? 0 : _billNo > 0 ? _billNo : OrderService.GetNextBillNumber();
 
             var order = new Order
             {
@@ -1040,9 +1045,10 @@ WHERE CAST(CreatedAt AS DATE) = @today",
         public static void PrintKitchenSlip(List<OrderItem> items,
             string tableNum, string orderType, string customerName = "", string orderNumber = "")
         {
-            var pd = new System.Drawing.Printing.PrintDocument();
+            using var pd = new System.Drawing.Printing.PrintDocument();
             // PaperSize is given in hundredths of an inch, so 300 by 600 is a 3 × 6 inch receipt.
-            pd.DefaultPageSettings.PaperSize = new PaperSize("Receipt", 300, 600);
+            // Past about twenty lines the page grows by each line's 22, so no line is cut off.
+            pd.DefaultPageSettings.PaperSize = new PaperSize("Receipt", 300, Math.Max(600, 180 + items.Count * 22));
 
             var thermal = JaldaRo.Helpers.DatabaseHelper.ExecuteScalar(
                 "SELECT SettingValue FROM Settings WHERE SettingKey='ThermalPrinterName'", null)?.ToString() ?? "";
@@ -1061,11 +1067,11 @@ WHERE CAST(CreatedAt AS DATE) = @today",
                 // Drawing stays within x 10 to 280 of the 300-wide page. y advances by each line's
                 // height so lines do not overlap.
                 var g = ev.Graphics!; float x = 10, y = 10, w = 270;
-                var fb = new System.Drawing.Font("Arial", 12, System.Drawing.FontStyle.Bold);
-                var fm = new System.Drawing.Font("Arial", 11, System.Drawing.FontStyle.Bold);
-                var fn = new System.Drawing.Font("Arial", 10);
+                using var fb = new System.Drawing.Font("Arial", 12, System.Drawing.FontStyle.Bold);
+                using var fm = new System.Drawing.Font("Arial", 11, System.Drawing.FontStyle.Bold);
+                using var fn = new System.Drawing.Font("Arial", 10);
                 var br = System.Drawing.Brushes.Black;
-                var cs = new System.Drawing.StringFormat { Alignment = System.Drawing.StringAlignment.Center };
+                using var cs = new System.Drawing.StringFormat { Alignment = System.Drawing.StringAlignment.Center };
 
                 g.DrawString("*** KITCHEN ORDER ***", fb, br, new System.Drawing.RectangleF(x, y, w, 22), cs);
                 y += 26;
@@ -1111,15 +1117,19 @@ WHERE CAST(CreatedAt AS DATE) = @today",
             // This is the same discount and GST rule as CalculateTotals and the save path, so the
             // printed bill matches the screen.
             if (decimal.TryParse(TxtDiscFixed.Text, out decimal fix) && fix > 0) disc = Math.Min(fix, sub);
-            else if (decimal.TryParse(TxtDiscPct.Text, out decimal pct) && pct > 0) disc = Math.Round(sub * pct / 100, 2);
+            else if (decimal.TryParse(TxtDiscPct.Text, out decimal pct) && pct > 0) disc = Math.Min(Math.Round(sub * pct / 100, 2), sub);
             decimal gst   = Math.Round((sub - disc) * _gstPercent / 100, 2);
             decimal grand = sub - disc + gst;
-            // Every bill print draws a fresh bill number, separate from any number given at save.
-            int billNo    = OrderService.GetNextBillNumber();
+            // A loaded order prints the number it was saved under. A new cart draws a number at its
+            // first print and keeps it for reprints and for its save.
+            var saved = _editingOrderId == null ? null : DatabaseHelper.ExecuteQuery(
+                "SELECT OrderNumber, BillNumber FROM Orders WHERE OrderId=@id", new SqlParameter("@id", _editingOrderId.Value));
+            if (saved == null && _billNo == 0) _billNo = OrderService.GetNextBillNumber();
+            int billNo    = saved?.Rows.Count > 0 ? (int)saved.Rows[0]["BillNumber"] : _billNo;
 
             var order = new Order
             {
-                OrderNumber     = $"CB-{DateTime.Now:yyyyMMdd}-{billNo:D3}",
+                OrderNumber     = saved?.Rows.Count > 0 ? saved.Rows[0]["OrderNumber"].ToString()! : $"CB-{DateTime.Now:yyyyMMdd}-{billNo:D3}",
                 BillNumber      = billNo,
                 OrderType       = _orderType,
                 TableNumber     = _selectedTable,
