@@ -1123,13 +1123,14 @@ WHERE CAST(CreatedAt AS DATE) = @today",
             // A loaded order prints the number it was saved under. A new cart draws a number at its
             // first print and keeps it for reprints and for its save.
             var saved = _editingOrderId == null ? null : DatabaseHelper.ExecuteQuery(
-                "SELECT OrderNumber, BillNumber FROM Orders WHERE OrderId=@id", new SqlParameter("@id", _editingOrderId.Value));
-            if (saved == null && _billNo == 0) _billNo = OrderService.GetNextBillNumber();
-            int billNo    = saved?.Rows.Count > 0 ? (int)saved.Rows[0]["BillNumber"] : _billNo;
+                "SELECT OrderNumber, BillNumber FROM Orders WHERE OrderId=@id", new SqlParameter("@id", _editingOrderId.Value))
+                .AsEnumerable().FirstOrDefault();
+            if (_editingOrderId == null && _billNo == 0) _billNo = OrderService.GetNextBillNumber();
+            int billNo    = saved != null ? (int)saved["BillNumber"] : _billNo;
 
             var order = new Order
             {
-                OrderNumber     = saved?.Rows.Count > 0 ? saved.Rows[0]["OrderNumber"].ToString()! : $"CB-{DateTime.Now:yyyyMMdd}-{billNo:D3}",
+                OrderNumber     = saved?["OrderNumber"].ToString() ?? $"CB-{DateTime.Now:yyyyMMdd}-{billNo:D3}",
                 BillNumber      = billNo,
                 OrderType       = _orderType,
                 TableNumber     = _selectedTable,

@@ -73,10 +73,9 @@ WHERE CAST(CreatedAt AS DATE) >= @from AND CAST(CreatedAt AS DATE) <= @to",
                 TxtCancelled.Text   = cancelled.ToString();
 
                 // Expenses
-                decimal totalExpenses = 0;
                 // A failed query goes to the error message below, so no net profit is shown
                 // without its expenses.
-                totalExpenses = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
+                decimal totalExpenses = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
 SELECT ISNULL(SUM(Amount), 0) FROM Expenses
 WHERE CAST(ExpenseDate AS DATE) >= @from AND CAST(ExpenseDate AS DATE) <= @to",
                     new Microsoft.Data.SqlClient.SqlParameter("@from", from),
@@ -84,9 +83,8 @@ WHERE CAST(ExpenseDate AS DATE) >= @from AND CAST(ExpenseDate AS DATE) <= @to",
                 TxtTotalExpenses.Text = $"Rs. {totalExpenses:N0}";
 
                 // Salaries
-                decimal salaries = 0;
                 // Like expenses, a failed salary query aborts the report with the error message.
-                salaries = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
+                decimal salaries = Convert.ToDecimal(DatabaseHelper.ExecuteScalar(@"
 SELECT ISNULL(SUM(NetSalary), 0) FROM SalaryPayments
 WHERE CAST(PaidOn AS DATE) >= @from AND CAST(PaidOn AS DATE) <= @to",
                     new Microsoft.Data.SqlClient.SqlParameter("@from", from),
