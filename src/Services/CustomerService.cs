@@ -21,7 +21,7 @@ namespace JaldaRo.Services
             return dt.Rows.Count == 0 ? null : Map(dt.Rows[0]);
         }
 
-        // ── Upsert — called by WorkerPage after a sale ────────
+        // ── Upsert — called by MainWindow after a sale ────────
         //   Inserts if phone is new; updates name/address if provided.
         //   Increments TotalOrders and TotalSpent.
         public static void UpsertFromOrder(string name, string phone,

@@ -256,7 +256,7 @@ VALUES (@ksId, @name, @qty, @reason, @notes, @by)",
             return list;
         }
 
-        // ── Called by WorkerPage after order is placed ────────
+        // ── Called by OrderService.SaveOrder after the order is saved
         // Returns list of low-stock warning messages (empty = no warnings)
         public static List<string> TryDeductForOrder(List<OrderItem> items)
         {
@@ -289,8 +289,7 @@ VALUES (@ksId, @name, @qty, @reason, @notes, @by)",
                             if (available > 0)
                             {
                                 // Take what's available
-                                decimal toDeduct;
-                                DeductStock(ri.KitchenStockId, available, out toDeduct);
+                                DeductStock(ri.KitchenStockId, available, out _);
                             }
                             // The warning names the grams needed against what was on hand before
                             // clamping, e.g. "needed 450g, had 200g".

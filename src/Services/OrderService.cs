@@ -163,7 +163,7 @@ SELECT CAST(SCOPE_IDENTITY() AS INT);", con, tran);
                 cmd.Parameters.AddWithValue("@os", "Running");
                 cmd.Parameters.AddWithValue("@uid", AuthService.CurrentUser.UserId);
                 cmd.Parameters.AddWithValue("@notes", string.IsNullOrWhiteSpace(order.Notes) ? DBNull.Value : order.Notes);
-                cmd.Parameters.AddWithValue("@rid", order.RiderId.HasValue ? (object)order.RiderId.Value : DBNull.Value);
+                cmd.Parameters.AddWithValue("@rid", order.RiderId.HasValue ? order.RiderId.Value : DBNull.Value);
                 cmd.Parameters.AddWithValue("@bn", order.BillNumber);
 
                 // Product lookups run on the same connection and transaction, so an unknown
@@ -206,7 +206,7 @@ VALUES (@oid,@pid,@pn,@sz,@qty,@up,@tp)", con, tran);
                 tran.Commit();
 
                 // COGS: deduct kitchen stock for recipe ingredients (after commit)
-                var kitchenWarnings = KitchenService.TryDeductForOrder(order.Items);
+                KitchenService.TryDeductForOrder(order.Items);
 
                 return orderId;
             }
@@ -261,7 +261,7 @@ WHERE OrderId=@id", con, tran);
                 cmd.Parameters.AddWithValue("@ta", order.TotalAmount);
                 cmd.Parameters.AddWithValue("@os", "Running");
                 cmd.Parameters.AddWithValue("@notes", string.IsNullOrWhiteSpace(order.Notes) ? DBNull.Value : order.Notes);
-                cmd.Parameters.AddWithValue("@rid", order.RiderId.HasValue ? (object)order.RiderId.Value : DBNull.Value);
+                cmd.Parameters.AddWithValue("@rid", order.RiderId.HasValue ? order.RiderId.Value : DBNull.Value);
                 cmd.Parameters.AddWithValue("@id", orderId);
                 cmd.ExecuteNonQuery();
 
@@ -378,8 +378,8 @@ VALUES (@oid,@pid,@pn,@sz,@qty,@up,@tp)", con, tran);
 UPDATE Orders SET OrderStatus='Cancelled', CancelReason=@reason, CancelledBy=@by, CancelledAt=GETDATE()
 WHERE OrderId=@id", con, tran);
                 cmd.Parameters.AddWithValue("@id", orderId);
-                cmd.Parameters.AddWithValue("@reason", reason == null ? DBNull.Value : (object)reason);
-                cmd.Parameters.AddWithValue("@by",     cancelledBy == null ? DBNull.Value : (object)cancelledBy);
+                cmd.Parameters.AddWithValue("@reason", reason == null ? DBNull.Value : reason);
+                cmd.Parameters.AddWithValue("@by",     cancelledBy == null ? DBNull.Value : cancelledBy);
                 cmd.ExecuteNonQuery();
 
                 if (orderType == "Dine-In" && tableId.HasValue)

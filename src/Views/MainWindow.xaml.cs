@@ -416,8 +416,7 @@ namespace JaldaRo.Views
             int n = boxes.Count;
             foreach (var box in boxes)
             {
-                var fe = (FrameworkElement)box;
-                var parts = fe.Tag?.ToString()?.Split('|');
+                var parts = box.Tag?.ToString()?.Split('|');
                 // A tag without a readable column count falls back to 3 columns.
                 int preferred = (parts != null && parts.Length > 1 && int.TryParse(parts[1], out int p)) ? p : 3;
 
@@ -430,7 +429,7 @@ namespace JaldaRo.Views
                 // Widths never drop below 180, so a very narrow area overflows rather than
                 // squashing the cards.
                 if (w < 180) w = 180;
-                fe.Width = w;
+                box.Width = w;
             }
         }
 
@@ -463,10 +462,8 @@ namespace JaldaRo.Views
                 return;
             }
 
-            string lq = q.ToLower();
-
             // Search across all sections and sub-categories
-            RenderSearchResults(lq);
+            RenderSearchResults(q.ToLower());
         }
 
         private void BtnClearSearch_Click(object sender, RoutedEventArgs e)
@@ -976,7 +973,7 @@ WHERE CAST(CreatedAt AS DATE) = @today",
                 CustomerName    = TxtCustomerName.Text    == "Customer Name" ? "" : TxtCustomerName.Text,
                 CustomerPhone   = TxtCustomerPhone.Text   == "Phone Number"  ? "" : TxtCustomerPhone.Text,
                 DeliveryAddress = TxtDeliveryAddress.Text == "Address"       ? "" : TxtDeliveryAddress.Text,
-                RiderId         = _selectedRiderId <= 0 ? (int?)null : _selectedRiderId,
+                RiderId         = _selectedRiderId <= 0 ? null : _selectedRiderId,
                 RiderName       = _selectedRiderName,
                 Items           = _cart.ToList(),
                 SubTotal        = sub,
@@ -1137,7 +1134,7 @@ WHERE CAST(CreatedAt AS DATE) = @today",
                 CustomerName    = TxtCustomerName.Text    == "Customer Name" ? "" : TxtCustomerName.Text,
                 CustomerPhone   = TxtCustomerPhone.Text   == "Phone Number"  ? "" : TxtCustomerPhone.Text,
                 DeliveryAddress = TxtDeliveryAddress.Text == "Address"       ? "" : TxtDeliveryAddress.Text,
-                RiderId     = _selectedRiderId <= 0 ? (int?)null : _selectedRiderId,
+                RiderId     = _selectedRiderId <= 0 ? null : _selectedRiderId,
                 RiderName   = _selectedRiderName,
                 Items       = _cart.ToList(),
                 SubTotal    = sub,
@@ -1349,8 +1346,8 @@ WHERE CAST(CreatedAt AS DATE) = @today",
                             _suppressSugg = false;
                             if (!string.IsNullOrWhiteSpace(cName) || !string.IsNullOrWhiteSpace(cAddr))
                                 JaldaRo.Services.CustomerService.EnsureSaved(cName, phone, cAddr);
-                            var ex2 = JaldaRo.Services.CustomerService.GetByPhone(phone);
-                            SetCustStatus($"✓  Existing customer: {ex2?.Name ?? existing.Name}  (Orders: {existing.TotalOrders})",
+                            var updated = JaldaRo.Services.CustomerService.GetByPhone(phone);
+                            SetCustStatus($"✓  Existing customer: {updated?.Name ?? existing.Name}  (Orders: {existing.TotalOrders})",
                                 "#4ade80");
                         }
                         else

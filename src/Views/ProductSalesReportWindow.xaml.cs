@@ -107,7 +107,6 @@ namespace JaldaRo.Views
 
             decimal totalRevenue = 0;
             int totalUnits       = 0;
-            int totalOrders      = 0;
 
             // Query uses order date range { DateFrom = start-of-period, DateTo = start-of-NEXT-period }
             // Filtering: CreatedAt >= DateFrom AND CreatedAt < NextDayStart
@@ -158,7 +157,7 @@ namespace JaldaRo.Views
             }
 
             // The orders total counts each order once, however many product rows it appears in.
-            totalOrders = Convert.ToInt32(DatabaseHelper.ExecuteScalar(@"
+            int totalOrders = Convert.ToInt32(DatabaseHelper.ExecuteScalar(@"
                 SELECT COUNT(DISTINCT oi.OrderId)
                 FROM OrderItems oi
                 JOIN Orders o ON oi.OrderId = o.OrderId
