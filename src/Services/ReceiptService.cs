@@ -109,7 +109,7 @@ namespace JaldaRo.Services
                 // finally block.
                 StartDocPrinter(hPrinter, 1, di);
                 StartPagePrinter(hPrinter);
-                WritePrinter(hPrinter, data, data.Length, out int written);
+                WritePrinter(hPrinter, data, data.Length, out _);
                 EndPagePrinter(hPrinter);
                 EndDocPrinter(hPrinter);
             }

@@ -162,7 +162,6 @@ namespace JaldaRo.Views
                 .GroupBy(p => new { p.CategoryName, p.ProductName })
                 .Select(g =>
                 {
-                    var first = g.First();
                     var row = new ProductGroupRow
                     {
                         CategoryName = g.Key.CategoryName,
