@@ -518,33 +518,33 @@ ORDER BY o.CreatedAt DESC",
         {
             // Missing columns and NULLs fall back to the given default, so the same mapper works
             // for queries that select fewer columns.
-            T Sc<T>(string col, T def = default!) =>
+            T ColumnOr<T>(string col, T def = default!) =>
                 r.Table.Columns.Contains(col) && r[col] != DBNull.Value ? (T)Convert.ChangeType(r[col], typeof(T)) : def;
 
             return new Order
             {
-                OrderId         = Sc("OrderId", 0),
-                OrderNumber     = Sc("OrderNumber", ""),
-                OrderType       = Sc("OrderType", ""),
+                OrderId         = ColumnOr("OrderId", 0),
+                OrderNumber     = ColumnOr("OrderNumber", ""),
+                OrderType       = ColumnOr("OrderType", ""),
                 TableId         = r.Table.Columns.Contains("TableId") && r["TableId"] != DBNull.Value
                                     ? Convert.ToInt32(r["TableId"]) : null,
-                TableNumber     = Sc("TableNumber", ""),
-                CustomerName    = Sc("CustomerName", ""),
-                CustomerPhone   = Sc("CustomerPhone", ""),
-                DeliveryAddress = Sc("DeliveryAddress", ""),
-                SubTotal        = Sc("SubTotal", 0m),
-                DiscountType    = Sc("DiscountType", ""),
-                DiscountValue   = Sc("DiscountValue", 0m),
-                DiscountAmount  = Sc("DiscountAmount", 0m),
-                GSTPercent      = Sc("GSTPercent", 0m),
-                GSTAmount       = Sc("GSTAmount", 0m),
-                TotalAmount     = Sc("TotalAmount", 0m),
-                OrderStatus     = Sc("OrderStatus", ""),
-                Notes           = Sc("Notes", ""),
-                BillNumber      = Sc("BillNumber", 0),
+                TableNumber     = ColumnOr("TableNumber", ""),
+                CustomerName    = ColumnOr("CustomerName", ""),
+                CustomerPhone   = ColumnOr("CustomerPhone", ""),
+                DeliveryAddress = ColumnOr("DeliveryAddress", ""),
+                SubTotal        = ColumnOr("SubTotal", 0m),
+                DiscountType    = ColumnOr("DiscountType", ""),
+                DiscountValue   = ColumnOr("DiscountValue", 0m),
+                DiscountAmount  = ColumnOr("DiscountAmount", 0m),
+                GSTPercent      = ColumnOr("GSTPercent", 0m),
+                GSTAmount       = ColumnOr("GSTAmount", 0m),
+                TotalAmount     = ColumnOr("TotalAmount", 0m),
+                OrderStatus     = ColumnOr("OrderStatus", ""),
+                Notes           = ColumnOr("Notes", ""),
+                BillNumber      = ColumnOr("BillNumber", 0),
                 RiderId         = r.Table.Columns.Contains("RiderId") && r["RiderId"] != DBNull.Value
                                     ? Convert.ToInt32(r["RiderId"]) : null,
-                RiderName       = Sc("RiderName", ""),
+                RiderName       = ColumnOr("RiderName", ""),
                 CreatedAt       = r.Table.Columns.Contains("CreatedAt") && r["CreatedAt"] != DBNull.Value
                                     ? Convert.ToDateTime(r["CreatedAt"]) : DateTime.Now
             };
